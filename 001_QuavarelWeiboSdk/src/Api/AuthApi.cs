@@ -67,7 +67,7 @@ namespace Quavarel.WeiboSdk.Api
         {
             // AppKey and CallbackUrl are inserted without URL encoding, so a callback containing
             // '&' or '?' changes the query.
-            return $"{WeiboApi.OAuth2.Authorize}?client_id={Client.AppKey}&redirect_uri={Client.CallbackUrl}&response_type=code";
+            return $"{Swap.ToHost(WeiboApi.OAuth2.Authorize)}?client_id={Client.AppKey}&redirect_uri={Client.CallbackUrl}&response_type=code";
         }
 
         /// <summary>
