@@ -27,7 +27,7 @@ namespace Quavarel.VividPopup.Wpf.Core
             // point.
             SetWindowLong(_hwnd, (-20), _exstyle | 0x00000080);
         }
-        public static Thickness GetThicknessFromString(string str)
+        public static Thickness GetThicknessFromString(this string str)
         {
             // A null string, null converter output or unparsable text all yield a zero Thickness;
             // parse errors are logged.

@@ -1,5 +1,3 @@
-using Quavarel.Timing.Test;
-using Quavarel.VividPopup.Wpf.Core.Setting;
 using Quavarel.WeiboSdk.Metadata;
 using Newtonsoft.Json;
 using System;
@@ -9,7 +7,6 @@ using System.Linq;
 using System.ServiceModel.Syndication;
 using System.Text.RegularExpressions;
 using System.Windows;
-using VividPopup.Wpf.CustomAction;
 
 namespace Quavarel.VividPopup.Wpf.Core
 {
@@ -19,6 +16,7 @@ namespace Quavarel.VividPopup.Wpf.Core
         {
             BilibiliLive,
             BilibiliPost,
+            BilibiliUser,
             Weibo,
             Rss,
             Message

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
-using static Quavarel.VividPopup.Wpf.Settings;
+using static Quavarel.VividPopup.Wpf.Core.Settings;
 
 namespace Quavarel.VividPopup.Wpf.Core
 {

@@ -1,4 +1,3 @@
-using QuavarelWeiboSdk;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

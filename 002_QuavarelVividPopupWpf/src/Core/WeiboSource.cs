@@ -1,6 +1,5 @@
 using Quavarel.WeiboSdk;
 using Quavarel.WeiboSdk.Metadata;
-using Quavarel.WeiboSdk.Service;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -8,7 +7,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using static Quavarel.VividPopup.Wpf.Settings;
+using static Quavarel.VividPopup.Wpf.Core.Settings;
 
 namespace Quavarel.VividPopup.Wpf.Core
 {
@@ -68,7 +67,7 @@ namespace Quavarel.VividPopup.Wpf.Core
             Extend.Log("开始获取 Timeline Client.Statues.ShowTimelineAsync");
             try
             {
-                StatusCollectionMetadata statuses = await Client.Statues.ShowTimelineAsync(timelineType: TimelineType.Friends, sinceId: null, maxId: null, count: 50);
+                StatusCollectionMetadata statuses = await Client.Statues.ShowTimelineAsync(type: TimelineType.Friends, sinceId: null, maxId: null, count: 50);
                 if (statuses.IsSuccess)
                 {
                     // On the first successful fetch only the newest 2 statuses (20 under a

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Quavarel.VividPopup.Wpf.Core;
-using Quavarel.VividPopup.Wpf.Core.PopupData;
+using static Quavarel.VividPopup.Wpf.Core.PopupData;
 
 namespace Quavarel.VividPopup.Wpf.UI
 {

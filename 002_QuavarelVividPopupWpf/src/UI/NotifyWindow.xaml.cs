@@ -45,7 +45,7 @@ namespace Quavarel.VividPopup.Wpf.UI
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            this.RemoveTaskWindow();
+            Extend.RemoveTaskWindow(this);
         }
 
         private void Initialize()

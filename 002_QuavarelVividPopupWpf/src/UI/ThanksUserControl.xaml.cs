@@ -1,0 +1,10 @@
+namespace Quavarel.VividPopup.Wpf.UI
+{
+    public partial class ThanksUserControl
+    {
+        public ThanksUserControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
