@@ -144,6 +144,7 @@ namespace Quavarel.VividPopup.Wpf.Core
                 UserHeadImageUrl = meta.RetweetedStatus.User.ProfileImageUrl,
                 UserHomeUrl = meta.RetweetedStatus.User.ProfileUrl,
                 Text = meta.RetweetedStatus.Text,
+                WeiboStatus = meta.RetweetedStatus,
                 WeiboSource = weiboSource,
             };
             if (meta.RetweetedStatus.PicUrls is { Count: > 1 })

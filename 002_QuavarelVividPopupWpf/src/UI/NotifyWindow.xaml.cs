@@ -87,6 +87,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             // Positions the window once before the handler is attached, since no change event
             // fires for the loaded settings.
             SettingsOnPropertyChanged(App.Settings, new System.ComponentModel.PropertyChangedEventArgs("PopupWindowPosition"));
+            SettingsOnPropertyChanged(App.Settings, new System.ComponentModel.PropertyChangedEventArgs("TopmostMode"));
 
             CurrentSkin = new Skin(App.Settings.UsingSkin);
             App.Settings.PropertyChanged += SettingsOnPropertyChanged;
@@ -216,7 +217,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             UpdateWindowPosition();
 
             // Mode 1 raises the window above others once per post without leaving it always on
-            // top; mode 0 keeps Topmost set.
+            // top; mode 2 keeps Topmost set.
             if (App.Settings.TopmostMode == 1)
             {
                 Topmost = true;
@@ -247,9 +248,9 @@ namespace Quavarel.VividPopup.Wpf.UI
                 case "TopmostMode":
                     switch (settings.TopmostMode)
                     {
-                        case 0: Topmost = true; break;
+                        case 2: Topmost = true; break;
+                        case 0:
                         case 1:
-                        case 2:
                             Topmost = false;
                             break;
                     }
