@@ -1,9 +1,18 @@
+using System.Collections.Generic;
+
 namespace Quavarel.VividPopup.Wpf.Core
 {
-    public class BilibiliLiveFeedMetadata
+    /// <summary>
+    /// Answer of the list of followed rooms that are live now.
+    /// </summary>
+    public class BilibiliLiveFeedMetadata : BilibiliApi.Meta
     {
+        public Data data { get; set; }
+
         public class Data
         {
+            public List<BList> list { get; set; }
+
             public class BList
             {
                 public string face { get; set; }
@@ -11,6 +20,7 @@ namespace Quavarel.VividPopup.Wpf.Core
                 public string uname { get; set; }
                 public string title { get; set; }
                 public string cover { get; set; }
+                public long roomid { get; set; }
             }
         }
     }
