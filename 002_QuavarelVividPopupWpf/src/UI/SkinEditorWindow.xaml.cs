@@ -18,6 +18,9 @@ namespace Quavarel.VividPopup.Wpf.UI
         /// Preview copy of the skin, updated from the text boxes on preview and on export.
         /// </summary>
         public Skin EditSkin { get; set; }
+        /// <summary>
+        /// The popup window's skin from before the preview, put back when the editor closes.
+        /// </summary>
         public Skin BackupSkin { get; set; }
         public BitmapImage EditBitmapImage { get; set; }
         public FileInfo ImageFile { get; set; }
@@ -113,12 +116,17 @@ namespace Quavarel.VividPopup.Wpf.UI
 
         private void OnClosed(object sender, EventArgs eventArgs)
         {
+            if (BackupSkin != null && App.NotifyWindow.CurrentSkin == EditSkin) App.NotifyWindow.CurrentSkin = BackupSkin;
             App.SkinEditorWindow = null;
         }
 
         private void PreviewButtonOnClick(object sender, RoutedEventArgs routedEventArgs)
         {
             UpdateEditSkin();
+            if (EditBitmapImage == null) return;
+            // Keeps the skin in use unless it is already this preview.
+            if (App.NotifyWindow.CurrentSkin != EditSkin) BackupSkin = App.NotifyWindow.CurrentSkin;
+            App.NotifyWindow.CurrentSkin = EditSkin;
         }
 
         private void UpdateEditSkin()
