@@ -37,9 +37,10 @@ namespace Quavarel.WeiboSdk.Api
         /// <param name="id">发表评论的ID。</param>
         /// <param name="isCommentOrigin">评论转发微博时，是否评论给原博主。</param>
         /// <returns></returns>
-        public async Task<CommentCollectionMetadata> Creat(string comment, string id, bool isCommentOrigin = false)
+        public async Task<StatusMetadata> Creat(string comment, string id, bool isCommentOrigin = false)
         {
-            return await Swap.PostMetadataAsync<CommentCollectionMetadata>(WeiboApi.Comments.Creat, new[]
+            // The answer is the one new comment, which carries a post's fields, not a list.
+            return await Swap.PostMetadataAsync<StatusMetadata>(WeiboApi.Comments.Creat, new[]
             {
                 Para.FormAuth(Client),
                 Para.Form("comment", comment),

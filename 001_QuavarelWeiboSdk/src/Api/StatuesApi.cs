@@ -80,7 +80,7 @@ namespace Quavarel.WeiboSdk.Api
                 Para.Form("max_id", maxId),
                 Para.Form("count", count),
                 Para.Form("page", page),
-                Para.Form("feature", (int?)filter)
+                Para.Form("filter_by_author", (int?)filter)
             });
         }
 
@@ -101,7 +101,7 @@ namespace Quavarel.WeiboSdk.Api
             idStr = idStr.Remove(0, 1);
             return await Swap.GetMetadataAsync<StatusCollectionMetadata>(WeiboApi.Statuses.ShowBatch, new[] {
                 Para.FormAuth(Client),
-                Para.Form("id", idStr)
+                Para.Form("ids", idStr)
             });
         }
 
