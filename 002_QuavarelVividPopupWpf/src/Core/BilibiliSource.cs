@@ -208,30 +208,6 @@ namespace Quavarel.VividPopup.Wpf.Core
             IsLogon = false;
         }
 
-        private string _feedInfo;
-
-        public override string FeedInfo
-        {
-            get => _feedInfo;
-            set => SetField(ref _feedInfo, value);
-        }
-
-        private bool _isLogon;
-
-        public override bool IsLogon
-        {
-            get => _isLogon;
-            set => SetField(ref _isLogon, value);
-        }
-
-        private BitmapImage _userImage;
-
-        public override BitmapImage UserImage
-        {
-            get => _userImage;
-            set => SetField(ref _userImage, value);
-        }
-
         public override FeedAccount GetAccountSetting()
         {
             return new FeedAccount

@@ -20,14 +20,32 @@ namespace Quavarel.VividPopup.Wpf.Core
         /// </summary>
         public abstract void Destroy();
 
+        private string _feedInfo;
+
         /// <summary>
         /// The account's name or the feed's title, shown in the account list.
         /// </summary>
-        public abstract string FeedInfo { get; set; }
+        public virtual string FeedInfo
+        {
+            get => _feedInfo;
+            set => SetField(ref _feedInfo, value);
+        }
 
-        public abstract bool IsLogon { get; set; }
+        private bool _isLogon;
 
-        public abstract BitmapImage UserImage { get; set; }
+        public virtual bool IsLogon
+        {
+            get => _isLogon;
+            set => SetField(ref _isLogon, value);
+        }
+
+        private BitmapImage _userImage;
+
+        public virtual BitmapImage UserImage
+        {
+            get => _userImage;
+            set => SetField(ref _userImage, value);
+        }
 
         /// <summary>
         /// What the settings file keeps of this source.

@@ -106,30 +106,6 @@ namespace Quavarel.VividPopup.Wpf.Core
             RefreshTimer.Stop();
         }
 
-        private string _feedInfo;
-
-        public override string FeedInfo
-        {
-            get => _feedInfo;
-            set => SetField(ref _feedInfo, value);
-        }
-
-        private bool _isLogon;
-
-        public override bool IsLogon
-        {
-            get => _isLogon;
-            set => SetField(ref _isLogon, value);
-        }
-
-        private BitmapImage _userImage;
-
-        public override BitmapImage UserImage
-        {
-            get => _userImage;
-            set => SetField(ref _userImage, value);
-        }
-
         public override FeedAccount GetAccountSetting()
         {
             return new FeedAccount
