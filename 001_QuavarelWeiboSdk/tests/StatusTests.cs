@@ -47,6 +47,9 @@ public class StatusTests(StandInFixture standIn)
         var reposts = await alice.Statues.ShowRepostTimelineAsync(one.Id);
         Assert.True(reposts.IsSuccess, reposts.ErrorMessage);
         Assert.Equal([repost.Id], reposts.Statuses.Select(s => s.Id));
+        // Alice follows Bob, so his repost is no stranger's.
+        Assert.Single((await alice.Statues.ShowRepostTimelineAsync(one.Id, filter: FilterByAuthor.MyFocus)).Statuses);
+        Assert.Empty((await alice.Statues.ShowRepostTimelineAsync(one.Id, filter: FilterByAuthor.Strangers)).Statuses);
     }
 
     [Fact]

@@ -117,7 +117,13 @@ sealed class Weibo
         Api(app, "/2/statuses/repost_timeline.json", c =>
         {
             var id = Find(c).Id;
-            return Page(c, posts.Where(p => p.Retweeted?.Id == id), "reposts");
+            // filter_by_author: 1 reposts by followed accounts, 2 by the others.
+            return Page(c, posts.Where(p => p.Retweeted?.Id == id && c.Long("filter_by_author") switch
+            {
+                1 => c.Me.Follows.Contains(p.User.Id),
+                2 => !c.Me.Follows.Contains(p.User.Id),
+                _ => true
+            }), "reposts");
         });
 
         Api(app, "/2/statuses/show.json", c => Status(c, Find(c)));
