@@ -287,15 +287,14 @@ namespace Quavarel.VividPopup.Wpf.Controls
             MatchEvaluator hyperlink = match => "<Hyperlink NavigateUri=\"" + match.Value + "\"  TargetName=\"_blank\">" +
                                                 "<TextBlock Text=\"&#xf360;\" FontFamily=\"{ DynamicResource FontAwesomeSolid }\"></TextBlock> 网页链接" +
                                                 "</Hyperlink>";
-            // This runs on already-escaped text, so the character classes accept "&amp;" to keep
-            // query strings such as "a=1&amp;b=2" inside the link. The escaped URL sits in
-            // NavigateUri, and XamlReader turns it back into a plain "&".
-            text = Regex.Replace(text, "(http|ftp|https):\\/\\/[\\w\\-_]+(\\.[\\w\\-_]+)+([\\w\\-\\.,@?^=%&amp;:/~\\+#]*[\\w\\-\\@?^=%&amp;/~\\+#])?", hyperlink, RegexOptions.IgnoreCase);
+            // This runs on already-escaped text, so the pattern accepts "&amp;" (but no other
+            // entity) to keep query strings such as "a=1&amp;b=2" inside the link. The escaped
+            // URL sits in NavigateUri, and XamlReader turns it back into a plain "&".
+            text = Regex.Replace(text, "(http|ftp|https):\\/\\/[\\w\\-_]+(\\.[\\w\\-_]+)+(([\\w\\-\\.,@?^=%:/~\\+#]|&amp;)*([\\w\\-\\@?^=%/~\\+#]|&amp;))?", hyperlink, RegexOptions.IgnoreCase);
 
-            // The LineBreak tag is added after escaping so its angle brackets survive. Only
-            // Environment.NewLine (CRLF here) is matched, so a bare "\n" stays as literal
-            // whitespace.
-            text = text.Replace(Environment.NewLine, "<LineBreak/>");
+            // The LineBreak tag is added after escaping so its angle brackets survive. CRLF and a
+            // bare "\n" both end a line.
+            text = text.Replace("\r\n", "\n").Replace("\n", "<LineBreak/>");
             
             // 表情解析器
             if (data.PopupDataCat == PopupData.PopupDataCatEnum.Weibo && WeiboSource.Emotions != null)

@@ -134,6 +134,7 @@ namespace Quavarel.VividPopup.Wpf.Core
             }
             Text = meta.Text;
             CreatTime = meta.CreatedAtDataTime;
+            Extend.Log($"WEIBO_POST>>>用户：{UserScreenName}>时间：{CreatTime}>字数：{Text?.Length}");
 
             //引用
             if (meta.RetweetedStatus == null) return;
@@ -162,8 +163,6 @@ namespace Quavarel.VividPopup.Wpf.Core
             {
                 QuoteData.Images.Add(meta.RetweetedStatus.MiddleSizePictureUrl, meta.RetweetedStatus.LargePictureUrl, meta.RetweetedStatus.User.Name + meta.RetweetedStatus.Id);
             }
-
-            Extend.Log($"WEIBO_POST>>>用户：{UserScreenName}>时间：{CreatTime}>字数：{Text?.Length}");
         }
 
         public PopupData(BilibiliLiveFeedMetadata.Data.BList item)

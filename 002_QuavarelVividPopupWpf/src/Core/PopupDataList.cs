@@ -33,14 +33,14 @@ namespace Quavarel.VividPopup.Wpf.Core
             }
             for (int i = 0;i<Count;i++)
             {
-                // The new item goes after the first item newer than it, or after the last item;
-                // with a single existing item it is always appended.
-                if (this[i].CreatTime>data.CreatTime||i==Count-1)
+                // The new item goes before the first item newer than it, or after the last item.
+                if (this[i].CreatTime>data.CreatTime)
                 {
-                    Insert(i+1,data);
+                    Insert(i,data);
                     return;
                 }
             }
+            Add(data);
 
         }
     }

@@ -93,21 +93,28 @@ namespace Quavarel.VividPopup.Wpf.Core
             // attributes.
             var listNode = xml.SelectSingleNode("List");
             if (listNode == null) return;
-            foreach (XmlNode userNode in listNode.ChildNodes)
+            try
             {
-                var user = new ThanksUser();
-                if (userNode.Attributes == null)
-                    continue;
-                // A child that lacks one of these attributes makes the indexer return null and
-                // throws here, ending the loop with the users added so far.
-                user.Name = userNode.Attributes["Name"].InnerText;
-                // An empty Head leaves Head unset, so the avatar is optional.
-                if (!string.IsNullOrEmpty(userNode.Attributes["Head"].InnerText))
-                    user.Head = new BitmapImage(new Uri(userNode.Attributes["Head"].InnerText));
-                user.Link = userNode.Attributes["Link"].InnerText;
-                user.Notes = userNode.Attributes["Note"].InnerText;
-                ThanksUsers.Add(user);
-                Extend.Log($"Add ThanksUser:{user.Name} Ok");
+                foreach (XmlNode userNode in listNode.ChildNodes)
+                {
+                    var user = new ThanksUser();
+                    if (userNode.Attributes == null)
+                        continue;
+                    // A child that lacks one of these attributes makes the indexer return null and
+                    // throws here, ending the loop with the users added so far.
+                    user.Name = userNode.Attributes["Name"].InnerText;
+                    // An empty Head leaves Head unset, so the avatar is optional.
+                    if (!string.IsNullOrEmpty(userNode.Attributes["Head"].InnerText))
+                        user.Head = new BitmapImage(new Uri(userNode.Attributes["Head"].InnerText));
+                    user.Link = userNode.Attributes["Link"].InnerText;
+                    user.Notes = userNode.Attributes["Note"].InnerText;
+                    ThanksUsers.Add(user);
+                    Extend.Log($"Add ThanksUser:{user.Name} Ok");
+                }
+            }
+            catch (Exception e)
+            {
+                Extend.Log("Updater.CheckThanksUserAsync() Fail", e);
             }
         }
     }

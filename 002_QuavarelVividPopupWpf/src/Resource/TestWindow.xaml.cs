@@ -28,11 +28,11 @@ namespace Quavarel.VividPopup.Wpf.Resource
                 t = 0;
             }
 
-            // Bottom clamp against the grid g; g and thumb have no explicit Height in XAML, so NaN
-            // makes this comparison false and the handle is not held.
-            if (t >= g.Height - thumb.Height)
+            // Bottom clamp against the grid g; g and thumb have no explicit Height in XAML, so
+            // their laid-out sizes are used.
+            if (t >= g.ActualHeight - thumb.ActualHeight)
             {
-                t = g.Height - thumb.Height;
+                t = g.ActualHeight - thumb.ActualHeight;
             }
 
             if (l <= 0)
@@ -40,9 +40,9 @@ namespace Quavarel.VividPopup.Wpf.Resource
                 l = 0;
             }
 
-            if (l >= g.Width - thumb.Width)
+            if (l >= g.ActualWidth - thumb.ActualWidth)
             {
-                l = g.Width - thumb.Width;
+                l = g.ActualWidth - thumb.ActualWidth;
             }
 
             Canvas.SetTop(thumb, t);

@@ -162,7 +162,7 @@ namespace Quavarel.VividPopup.Wpf.UI
 
             // While the settings window is open the popup stays visible even with an empty queue,
             // so changes to skin and position can be seen.
-            if ((!_isShow && popupDataList.Count > 0) || App.SettingWindow != null)
+            if (!_isShow && (popupDataList.Count > 0 || App.SettingWindow != null))
                 Appear();
 
             if (App.ImagePreviewWindow != null || InputControl.IsShow) return;

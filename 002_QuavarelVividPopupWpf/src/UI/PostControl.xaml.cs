@@ -302,9 +302,9 @@ namespace Quavarel.VividPopup.Wpf.UI
             MatchEvaluator matchEvaluator = (match) =>
                 "<Hyperlink NavigateUri=\"" + match.Value +
                 "\"  TargetName=\"_blank\"><TextBlock Text=\"&#xf360;\" FontFamily=\"{ DynamicResource FontAwesomeSolid }\"></TextBlock> 网页链接</Hyperlink>"; //文本替换为链接
-            text = Regex.Replace(text, @"(http|ftp|https):\/\/[\w\-_]+(\.[\w\-_]+)+([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?", matchEvaluator, RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"(http|ftp|https):\/\/[\w\-_]+(\.[\w\-_]+)+(([\w\-\.,@?^=%:/~\+#]|&amp;)*([\w\-\@?^=%/~\+#]|&amp;))?", matchEvaluator, RegexOptions.IgnoreCase);
 
-            text = text.Replace(Environment.NewLine, "<LineBreak/>");
+            text = text.Replace("\r\n", "\n").Replace("\n", "<LineBreak/>");
             if (data.PopupDataCat == PopupData.PopupDataCatEnum.Weibo)
             {
                 if (WeiboSource.Emotions != null)

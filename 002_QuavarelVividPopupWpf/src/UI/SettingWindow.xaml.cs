@@ -216,13 +216,15 @@ namespace Quavarel.VividPopup.Wpf.UI
         {
             // Settings are written to disk only when the window closes.
             App.Settings.SaveToJsonFile();
+            App.FeedReceiver.CurrentSources.CollectionChanged -= CurrentSourcesOnCollectionChanged;
             App.SettingWindow = null;
         }
 
         private void SkinApplyButtonOnClick(object sender, RoutedEventArgs routedEventArgs)
         {
-            // SelectedIndex is used directly as the index into AllSkins, so it relies on the list
-            // box having a selection.
+            // SelectedIndex is used directly as the index into AllSkins; with no selection there is
+            // nothing to apply.
+            if (SkinSelectionListBox.SelectedIndex < 0) return;
             App.Settings.UsingSkin = App.AllSkins[SkinSelectionListBox.SelectedIndex].Name;
             // This reads NotifyWindow.CurrentSkin, so the mark moves only when that skin reflects
             // the new UsingSkin.
