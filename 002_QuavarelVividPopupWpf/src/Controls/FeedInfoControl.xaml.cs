@@ -10,7 +10,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
     /// </summary>
     public partial class FeedInfoControl : UserControl
     {
-        public FeedSourceBase FeedSouece
+        public FeedSourceBase FeedSource
         {
             get;
             set;
@@ -18,13 +18,13 @@ namespace Quavarel.VividPopup.Wpf.Controls
         public FeedInfoControl(FeedSourceBase source)
         {
             InitializeComponent();
-            FeedSouece = source;
+            FeedSource = source;
             // The source doubles as the binding context for the panel's text and picture.
-            this.DataContext = FeedSouece;
+            this.DataContext = FeedSource;
 
             // Subscribing keeps the source referencing this control for as long as the source
             // lives.
-            FeedSouece.PropertyChanged += FeedSoueceOnPropertyChanged;
+            FeedSource.PropertyChanged += FeedSourceOnPropertyChanged;
             LogoutButton.Click += LogoutButtonOnClick;
 
             // All three icons share one grid cell, so every one is collapsed first and at most one
@@ -53,7 +53,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
             
         }
 
-        private void FeedSoueceOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void FeedSourceOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
 
         }

@@ -11,9 +11,9 @@ namespace Quavarel.VividPopup.Wpf.UI
     public partial class FeedInfoControl : UserControl
     {
         /// <summary>
-        /// The feed souece.
+        /// The feed source.
         /// </summary>
-        public FeedSourceBase FeedSouece { get; set; }
+        public FeedSourceBase FeedSource { get; set; }
 
         /// <summary>
         /// FeedInfoControl
@@ -22,10 +22,10 @@ namespace Quavarel.VividPopup.Wpf.UI
         public FeedInfoControl(FeedSourceBase source)
         {
             InitializeComponent();
-            FeedSouece = source;
-            DataContext = FeedSouece;
+            FeedSource = source;
+            DataContext = FeedSource;
             // A null source throws here.
-            this.FeedSouece.PropertyChanged += FeedSoueceOnPropertyChanged;
+            this.FeedSource.PropertyChanged += FeedSourceOnPropertyChanged;
 
             // Collapse all three icons first so at most one is visible; any other source type
             // shows none.
@@ -49,7 +49,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             }
         }
 
-        private void FeedSoueceOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void FeedSourceOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
         }
     }
