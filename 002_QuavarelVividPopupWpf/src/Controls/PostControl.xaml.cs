@@ -39,7 +39,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
         /// Both storyboards target their TextBlock through x:Reference in the XAML. Begin replays
         /// the 0.3 to 1 opacity fade, and Stop removes the animated value.
         /// </summary>
-        public Storyboard FavouratePlay => (Storyboard)FindResource(nameof(FavouratePlay));
+        public Storyboard FavoritePlay => (Storyboard)FindResource(nameof(FavoritePlay));
         public Storyboard ThumbPlay => (Storyboard)FindResource(nameof(ThumbPlay));
 
         public PostControl()
@@ -54,7 +54,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
         {
             App = app;
             DataContext = app.Settings;
-            FavorateButton.Click += FavorateButtonOnClick;
+            FavoriteButton.Click += FavoriteButtonOnClick;
             ThumbButton.Click += ThumbButtonOnClick;
             UserHeadButton.Click += UserHeadButtonOnClick;
             UserHomeButton.Click += UserHomeButtonOnClick;
@@ -78,7 +78,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
                     // 0.
                     if (thumbResult?.code != 0)
                     {
-                        Extend.Log(new object[] { $"BilibiliApi.PostMetaAsync 点赞失败 {thumbResult?.message}" });
+                        Extend.Log($"BilibiliApi.PostMetaAsync 点赞失败 {thumbResult?.message}");
                         return;
                     }
                     ChangeThumbIconState(!_isThumb);
@@ -87,7 +87,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
             }
         }
 
-        private async void FavorateButtonOnClick(object sender, RoutedEventArgs e)
+        private async void FavoriteButtonOnClick(object sender, RoutedEventArgs e)
         {
             switch (Data.PopupDataCat)
             {
@@ -100,7 +100,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
                         var addResult = await WeiboSource.Client.Favorites.AddAsync(post.Id);
                         if (!addResult.IsSuccess)
                         {
-                            Extend.Log(new object[] { "App.WeiboReceiver.WeiboFeed.Client.Favorites.AddAsync(post.Id) Fail " + addResult.ErrorMessage });
+                            Extend.Log("App.WeiboReceiver.WeiboFeed.Client.Favorites.AddAsync(post.Id) Fail " + addResult.ErrorMessage);
                             return;
                         }
                         ChangeFavIconState(true);
@@ -110,7 +110,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
                         var delResult = await WeiboSource.Client.Favorites.DeleteAsync(post.Id);
                         if (!delResult.IsSuccess)
                         {
-                            Extend.Log(new object[] { "App.WeiboReceiver.WeiboFeed.Client.Favorites.DeleteAsync(post.Id) Fail" });
+                            Extend.Log("App.WeiboReceiver.WeiboFeed.Client.Favorites.DeleteAsync(post.Id) Fail");
                             return;
                         }
                         ChangeFavIconState(false);
@@ -126,14 +126,14 @@ namespace Quavarel.VividPopup.Wpf.Controls
             if (isFav)
             {
                 FavTextBlock.Foreground = Brushes.Red;
-                FavouratePlay.Begin();
+                FavoritePlay.Begin();
             }
             else
             {
                 // Clearing, rather than setting a colour, lets the glyph fall back to its
                 // inherited or styled foreground.
                 FavTextBlock.ClearValue(Control.ForegroundProperty);
-                FavouratePlay.Stop();
+                FavoritePlay.Stop();
             }
         }
 
@@ -143,12 +143,12 @@ namespace Quavarel.VividPopup.Wpf.Controls
             Data.IsThumb = isThumb;
             if (isThumb)
             {
-                FavTextBlock1.Foreground = Brushes.Red;
+                ThumbTextBlock.Foreground = Brushes.Red;
                 ThumbPlay.Begin();
             }
             else
             {
-                FavTextBlock1.ClearValue(Control.ForegroundProperty);
+                ThumbTextBlock.ClearValue(Control.ForegroundProperty);
                 ThumbPlay.Stop();
             }
         }
@@ -181,7 +181,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
             _isFav = data.IsFav;
             ChangeThumbIconState(data.IsThumb);
             _isThumb = data.IsThumb;
-            FavorateButton.Visibility = Visibility.Collapsed;
+            FavoriteButton.Visibility = Visibility.Collapsed;
             CommentButton.Visibility = Visibility.Collapsed;
             ThumbButton.Visibility = Visibility.Collapsed;
             // Left null for every category except Weibo. The Weibo-only favourite path and the
@@ -199,7 +199,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
                 case PopupData.PopupDataCatEnum.Weibo:
                     PostCatImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/VividPopup;component/Assets/weibo-icon-128.png", UriKind.Relative));
                     WeiboSource = data.WeiboSource;
-                    FavorateButton.Visibility = Visibility.Visible;
+                    FavoriteButton.Visibility = Visibility.Visible;
                     CommentButton.Visibility = Visibility.Visible;
                     break;
                 case PopupData.PopupDataCatEnum.Rss:
@@ -222,35 +222,35 @@ namespace Quavarel.VividPopup.Wpf.Controls
             PostText.Document.Blocks.Clear();
             PostText.Document.Blocks.Add(FormatText(data));
             
-            PostIamgeGrid.Children.Clear();
+            PostImageGrid.Children.Clear();
             if (data.Images != null)
             {
-                PostIamgeGrid.Children.Add(ImageBlock(data));
+                PostImageGrid.Children.Add(ImageBlock(data));
             }
             if (data.VideoUrl != null)
             {
-                var meidia = new MediaElement();
-                PostIamgeGrid.Children.Add(meidia);
+                var media = new MediaElement();
+                PostImageGrid.Children.Add(media);
                 // Manual is required for the explicit Play and Stop calls to take effect. Stop
                 // followed by Play in MediaEnded restarts from the start, giving an endless loop.
-                meidia.LoadedBehavior = MediaState.Manual;
-                meidia.MediaEnded += (object sender, RoutedEventArgs args) =>
+                media.LoadedBehavior = MediaState.Manual;
+                media.MediaEnded += (object sender, RoutedEventArgs args) =>
                 {
-                    meidia.Stop();
-                    meidia.Play();
+                    media.Stop();
+                    media.Play();
                 };
-                meidia.Volume = 0.6;
+                media.Volume = 0.6;
                 // Video starts muted at volume 0.6. A left click toggles mute only, so unmuting
                 // plays at that level.
-                meidia.IsMuted = true;
-                meidia.MouseLeftButtonUp += (object sender, MouseButtonEventArgs args) =>
+                media.IsMuted = true;
+                media.MouseLeftButtonUp += (object sender, MouseButtonEventArgs args) =>
                 {
-                    meidia.IsMuted = !meidia.IsMuted;
+                    media.IsMuted = !media.IsMuted;
                 };
                 // VideoUrl must be absolute, or the Uri constructor throws.
-                meidia.Source = new Uri(data.VideoUrl, UriKind.Absolute);
-                meidia.Play();
-                Extend.Log(new object[] { "【VIDEO MEIDA】" + data.VideoUrl + " LOADED" });
+                media.Source = new Uri(data.VideoUrl, UriKind.Absolute);
+                media.Play();
+                Extend.Log("【VIDEO MEDIA】" + data.VideoUrl + " LOADED");
             }
         }
         /// <summary>
@@ -320,7 +320,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
                     {
                         link.Click += (object sender, RoutedEventArgs args) =>
                         {
-                            Extend.Log(new object[] { link.NavigateUri.OriginalString });
+                            Extend.Log(link.NavigateUri.OriginalString);
                             System.Diagnostics.Process.Start(link.NavigateUri.OriginalString);
                         };
                     }
@@ -330,7 +330,7 @@ namespace Quavarel.VividPopup.Wpf.Controls
             }
             catch (Exception ex)
             {
-                Extend.Log(new object[] { ex.Message, ex.HelpLink, "原文↓", text });
+                Extend.Log(ex.Message, ex.HelpLink, "原文↓", text);
             }
             // If parsing throws or yields something other than a Paragraph, the unformatted
             // original text is shown as a single Run.
@@ -400,12 +400,10 @@ namespace Quavarel.VividPopup.Wpf.Controls
         /// <returns></returns>
         public static string StripHtml(string strhtml)
         {
-            string htmlstr = strhtml;
             var regex = new Regex("<[^>]+>|</[^>]+>");
             // Tags are removed first. Then stray ">" characters, "nbsp;" remnants and double
             // spaces are removed, so "a&nbsp;b" becomes "a&b".
-            htmlstr = regex.Replace(htmlstr, "").Replace("nbsp;", "").Replace(">", "").Replace("  ", "");
-            return htmlstr;
+            return regex.Replace(strhtml, "").Replace("nbsp;", "").Replace(">", "").Replace("  ", "");
         }
 
         public void PreviewImage(PopupData.ImageInfos infos, int pos)

@@ -12,7 +12,7 @@ namespace Quavarel.VividPopup.Wpf.UI
     {
         private bool _isShow = false;
         private bool _closeButtonClicked;
-        private bool _pulllBackButtonClicked;
+        private bool _pullBackButtonClicked;
         private DateTime _updateTimePoint;
 
         private App App { get; }
@@ -91,7 +91,7 @@ namespace Quavarel.VividPopup.Wpf.UI
 
             CurrentSkin = new Skin(App.Settings.UsingSkin);
             App.Settings.PropertyChanged += SettingsOnPropertyChanged;
-            PupupSoundPlayer.Source = new Uri("pack://siteoforigin:,,,/Assets/Popup.wav");
+            PopupSoundPlayer.Source = new Uri("pack://siteoforigin:,,,/Assets/Popup.wav");
             SizeChanged += OnSizeChanged;
 
             #endregion
@@ -147,7 +147,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             popupDataList.Insert(0, data);
 
             _updateTimePoint = DateTime.Now;
-            _pulllBackButtonClicked = true;
+            _pullBackButtonClicked = true;
             DisplayTimerOnTick(null, null);
         }
 
@@ -171,7 +171,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             if (DateTime.Now < _updateTimePoint) return;
             // Hovering pauses the flow so a post isn't swapped out while being read, unless the
             // hover is there only because a popup button was clicked.
-            if (PopupMainGrid.IsMouseOver && !_closeButtonClicked && !_pulllBackButtonClicked) return;
+            if (PopupMainGrid.IsMouseOver && !_closeButtonClicked && !_pullBackButtonClicked) return;
 
             if (_isShow && popupDataList.Count == 0 && App.SettingWindow == null)
             {
@@ -194,7 +194,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             }
 
             _closeButtonClicked = false;
-            _pulllBackButtonClicked = false;
+            _pullBackButtonClicked = false;
         }
 
         private void ShowPost(PopupData data)
@@ -228,8 +228,8 @@ namespace Quavarel.VividPopup.Wpf.UI
             {
                 // Stopping first makes the sound restart from the beginning when posts arrive in
                 // quick succession.
-                PupupSoundPlayer.Stop();
-                PupupSoundPlayer.Play();
+                PopupSoundPlayer.Stop();
+                PopupSoundPlayer.Play();
             }
         }
 
@@ -275,8 +275,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             // window.
             Width = App.Settings.PopupWindowWidth + NotifyContentParentGrid.Margin.Left + NotifyContentParentGrid.Margin.Right
                     + App.Settings.PopupWindowMargin.Left + App.Settings.PopupWindowMargin.Right;
-            var settings = App.Settings;
-            switch (settings.PopupWindowPosition)
+            switch (App.Settings.PopupWindowPosition)
             {
                 case Settings.PopupWindowPositionEnum.LeftBottom:
                         Left = 0;
@@ -315,8 +314,8 @@ namespace Quavarel.VividPopup.Wpf.UI
             {
                 if (skin.IsDefault)
                 {
-                    PupupBorder.Visibility = Visibility.Visible;
-                    PupupNineGridsBorder.Visibility = Visibility.Collapsed;
+                    PopupBorder.Visibility = Visibility.Visible;
+                    PopupNineGridsBorder.Visibility = Visibility.Collapsed;
 
                     NotifyContentParentGrid.Margin = new Thickness(0);
                     NotifyContentParentGrid.MinHeight = 0;
@@ -325,19 +324,19 @@ namespace Quavarel.VividPopup.Wpf.UI
                 }
                 else
                 {
-                    PupupBorder.Visibility = Visibility.Collapsed;
-                    PupupNineGridsBorder.Visibility = Visibility.Visible;
+                    PopupBorder.Visibility = Visibility.Collapsed;
+                    PopupNineGridsBorder.Visibility = Visibility.Visible;
                     var skinMargin = skin.ContentMargin;
                     var skinScale = skin.DpiScale;
-                    PupupNineGridsBorder.BackgroundImage = skin.BackgroundImage;
-                    PupupNineGridsBorder.SizingMargins = skin.SizingMargin;
+                    PopupNineGridsBorder.BackgroundImage = skin.BackgroundImage;
+                    PopupNineGridsBorder.SizingMargins = skin.SizingMargin;
 
                     // Skin margins are in image pixels; dividing by DpiScale gives layout units,
                     // e.g. 20 px at scale 2 becomes 10.
                     NotifyContentParentGrid.Margin = new Thickness(
                         skinMargin.Left / skinScale, skinMargin.Top / skinScale,
                         skinMargin.Right / skinScale, skinMargin.Bottom / skinScale);
-                    PupupNineGridsBorder.DpiScale = skin.DpiScale;
+                    PopupNineGridsBorder.DpiScale = skin.DpiScale;
                     // The content must not shrink below the image's inner area, e.g. a 200 px
                     // image with 30 px top and bottom margins at scale 2 gives 70.
                     NotifyContentParentGrid.MinHeight = (skin.BackgroundImage.PixelHeight - skinMargin.Top - skinMargin.Bottom) / skinScale;

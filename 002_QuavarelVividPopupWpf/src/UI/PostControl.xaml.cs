@@ -34,7 +34,7 @@ namespace Quavarel.VividPopup.Wpf.UI
 
         private WeiboSource WeiboSource { get; set; }
 
-        public Storyboard FavouratePlay => (Storyboard) FindResource("FavouratePlay");
+        public Storyboard FavoritePlay => (Storyboard) FindResource("FavoritePlay");
        
         private bool _isFav;
         
@@ -58,7 +58,7 @@ namespace Quavarel.VividPopup.Wpf.UI
         {
             App = app;
             DataContext = app.Settings;
-            FavorateButton.Click += FavorateButtonOnClick;
+            FavoriteButton.Click += FavoriteButtonOnClick;
             ThumbButton.Click += ThumbButtonOnClick;
             UserHeadButton.Click += UserHeadButtonOnClick;
             UserHomeButton.Click += UserHomeButtonOnClick;
@@ -77,7 +77,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             }, BilibiliApi.Thumb);
             if (status?.code != 0)
             {
-                Extend.Log(new object[] {$"BilibiliApi.PostMetaAsync 点赞失败 {status?.message}"});
+                Extend.Log($"BilibiliApi.PostMetaAsync 点赞失败 {status?.message}");
             }
             else
             {
@@ -86,7 +86,7 @@ namespace Quavarel.VividPopup.Wpf.UI
 
         }
 
-        private async void FavorateButtonOnClick(object sender, RoutedEventArgs e)
+        private async void FavoriteButtonOnClick(object sender, RoutedEventArgs e)
         {
             switch (Data.PopupDataCat)
             {
@@ -137,11 +137,11 @@ namespace Quavarel.VividPopup.Wpf.UI
             if (isFav)
             {
                 FavTextBlock.Foreground = System.Windows.Media.Brushes.Red;
-                FavouratePlay.Begin();
+                FavoritePlay.Begin();
             } else
             {
                 FavTextBlock.ClearValue(ForegroundProperty);
-                FavouratePlay.Stop();
+                FavoritePlay.Stop();
             }
         }
         
@@ -153,11 +153,11 @@ namespace Quavarel.VividPopup.Wpf.UI
 
             if (isThumb)
             {
-                FavTextBlock1.Foreground = System.Windows.Media.Brushes.Red;
+                ThumbTextBlock.Foreground = System.Windows.Media.Brushes.Red;
                 ThumbPlay.Begin();
             } else
             {
-                FavTextBlock1.ClearValue(ForegroundProperty);
+                ThumbTextBlock.ClearValue(ForegroundProperty);
                 ThumbPlay.Stop();
             }
         }
@@ -190,7 +190,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             _isFav = data.IsFav;
             ChangeThumbIconState(data.IsThumb);
             _isThumb = data.IsThumb;
-            FavorateButton.Visibility = Visibility.Hidden;
+            FavoriteButton.Visibility = Visibility.Hidden;
             CommentButton.Visibility = Visibility.Hidden;
             ThumbButton.Visibility = Visibility.Hidden;
             WeiboSource = null;
@@ -213,7 +213,7 @@ namespace Quavarel.VividPopup.Wpf.UI
                         new BitmapImage(
                             new Uri("/VividPopup;component/Assets/weibo-icon-128.png", UriKind.Relative));
                     WeiboSource = data.WeiboSource;
-                    FavorateButton.Visibility = Visibility.Visible;
+                    FavoriteButton.Visibility = Visibility.Visible;
                     CommentButton.Visibility = Visibility.Visible;
                     break;
                 case PopupData.PopupDataCatEnum.Rss:
@@ -240,13 +240,12 @@ namespace Quavarel.VividPopup.Wpf.UI
             UserNameTextBlock.Text = data.UserScreenName ?? uiUserScreenName;
             PostText.Document.Blocks.Clear();
             PostText.Document.Blocks.Add(FormatText(data));
-            PostIamgeGrid.Children.Clear();
+            PostImageGrid.Children.Clear();
             if (data.Images != null)
             {
                 try
                 {
-                    var imageBlock = ImageBlock(data);
-                    PostIamgeGrid.Children.Add(imageBlock);
+                    PostImageGrid.Children.Add(ImageBlock(data));
                 }
                 catch (Exception exception)
                 {
@@ -254,28 +253,28 @@ namespace Quavarel.VividPopup.Wpf.UI
                 }
             }
 
-            #region MEIDIA
+            #region MEDIA
 
             
             if (data.VideoUrl != null)
             {
-                var meidia = new MediaElement();
-                PostIamgeGrid.Children.Add(meidia);
-                meidia.LoadedBehavior = MediaState.Manual;
-                meidia.MediaEnded += (sender, args) =>
+                var media = new MediaElement();
+                PostImageGrid.Children.Add(media);
+                media.LoadedBehavior = MediaState.Manual;
+                media.MediaEnded += (sender, args) =>
                 {
-                    meidia.Stop();
-                    meidia.Play();
+                    media.Stop();
+                    media.Play();
                 };
-                meidia.Volume = 0.6;
-                meidia.IsMuted = true;
-                meidia.MouseLeftButtonUp += (sender, args) =>
+                media.Volume = 0.6;
+                media.IsMuted = true;
+                media.MouseLeftButtonUp += (sender, args) =>
                 {
-                    meidia.IsMuted = !meidia.IsMuted;
+                    media.IsMuted = !media.IsMuted;
                 };
-                meidia.Source = new Uri(data.VideoUrl, UriKind.Absolute);
-                meidia.Play();
-                Extend.Log("【VIDEO MEIDA】"+data.VideoUrl+" LOADED");
+                media.Source = new Uri(data.VideoUrl, UriKind.Absolute);
+                media.Play();
+                Extend.Log("【VIDEO MEDIA】"+data.VideoUrl+" LOADED");
             }
             #endregion
 
