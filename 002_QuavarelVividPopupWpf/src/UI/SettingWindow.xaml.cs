@@ -55,14 +55,14 @@ namespace Quavarel.VividPopup.Wpf.UI
             MarginLeftSlider.ValueChanged += MarginSliderOnValueChanged;
             MarginRightSlider.ValueChanged += MarginSliderOnValueChanged;
             MarginTopSlider.ValueChanged += MarginSliderOnValueChanged;
-            MarginBottonSlider.ValueChanged += MarginSliderOnValueChanged;
-            LeftBottonRadio.Checked += (sender, args) =>
+            MarginBottomSlider.ValueChanged += MarginSliderOnValueChanged;
+            LeftBottomRadio.Checked += (sender, args) =>
                 App.Settings.PopupWindowPosition = Settings.PopupWindowPositionEnum.LeftBottom;
             LeftTopRadio.Checked += (sender, args) =>
                 App.Settings.PopupWindowPosition = Settings.PopupWindowPositionEnum.LeftTop;
             RightTopRadio.Checked += (sender, args) =>
                 App.Settings.PopupWindowPosition = Settings.PopupWindowPositionEnum.RightTop;
-            RightBottonRadio.Checked += (sender, args) =>
+            RightBottomRadio.Checked += (sender, args) =>
                 App.Settings.PopupWindowPosition = Settings.PopupWindowPositionEnum.RightBottom;
             // Reset goes through UpdatePositionTab, so the handlers attached above store the new
             // margins and position in Settings.
@@ -92,7 +92,7 @@ namespace Quavarel.VividPopup.Wpf.UI
             AboutHomeButton.Click += (sender, args) => Process.Start("http://vendor.example/");
             AboutWeiboButton.Click += (sender, args) => Process.Start("https://weibo.com/1000000000/");
             AboutMailButton.Click += (sender, args) => Process.Start("mailto:support@vendor.example");
-            AboutQQButon.Click += (sender, args) => Process.Start("http://shang.qq.com/wpa/qunwpa?idkey=YOUR_QQ_GROUP_KEY");
+            AboutQQButton.Click += (sender, args) => Process.Start("http://shang.qq.com/wpa/qunwpa?idkey=YOUR_QQ_GROUP_KEY");
             AboutWebsiteButton.Click += (sender, args) => Process.Start("http://vendor.example/works/");
         }
 
@@ -172,11 +172,11 @@ namespace Quavarel.VividPopup.Wpf.UI
             MarginLeftSlider.Value = m.Left;
             MarginTopSlider.Value = m.Top;
             MarginRightSlider.Value = m.Right;
-            MarginBottonSlider.Value = m.Bottom;
+            MarginBottomSlider.Value = m.Bottom;
             switch (pos)
             {
                 case Settings.PopupWindowPositionEnum.LeftBottom:
-                    LeftBottonRadio.IsChecked = true;
+                    LeftBottomRadio.IsChecked = true;
                     break;
                 case Settings.PopupWindowPositionEnum.LeftTop:
                     LeftTopRadio.IsChecked = true;
@@ -185,7 +185,7 @@ namespace Quavarel.VividPopup.Wpf.UI
                     RightTopRadio.IsChecked = true;
                     break;
                 case Settings.PopupWindowPositionEnum.RightBottom:
-                    RightBottonRadio.IsChecked = true;
+                    RightBottomRadio.IsChecked = true;
                     break;
                 default:
                     // Throws on any enum value other than the four corners handled here.
@@ -250,7 +250,7 @@ namespace Quavarel.VividPopup.Wpf.UI
         {
             // Any slider change saves all four sides together.
             App.Settings.PopupWindowMargin = new Thickness(MarginLeftSlider.Value, MarginTopSlider.Value,
-                MarginRightSlider.Value, MarginBottonSlider.Value);
+                MarginRightSlider.Value, MarginBottomSlider.Value);
         }
     }
 }
