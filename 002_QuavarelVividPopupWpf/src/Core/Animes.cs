@@ -13,7 +13,7 @@ namespace Quavarel.VividPopup.Wpf.Core
 
 			// The animation always starts from zero rather than the current Height, so the element
 			// grows from nothing.
-			var anime1 = new DoubleAnimationUsingKeyFrames()
+			var animation = new DoubleAnimationUsingKeyFrames()
 			{
 				KeyFrames =
 				{
@@ -21,13 +21,13 @@ namespace Quavarel.VividPopup.Wpf.Core
 					new EasingDoubleKeyFrame(){KeyTime = TimeSpan.FromSeconds(0.2),Value = toValue,EasingFunction = new CubicEase()}
 				}
 			};
-			Storyboard.SetTargetProperty(anime1, new PropertyPath(FrameworkElement.HeightProperty));
+			Storyboard.SetTargetProperty(animation, new PropertyPath(FrameworkElement.HeightProperty));
 
 			// With Stop, Height reverts to its base value when the storyboard ends, so callers
 			// must set the final Height themselves if it should stay.
 			sb.FillBehavior = FillBehavior.Stop;
-			Storyboard.SetTarget(anime1, element);
-			sb.Children.Add(anime1);
+			Storyboard.SetTarget(animation, element);
+			sb.Children.Add(animation);
 
 			return sb;
 		}

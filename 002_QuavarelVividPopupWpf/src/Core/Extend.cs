@@ -18,14 +18,14 @@ namespace Quavarel.VividPopup.Wpf.Core
         private static extern int GetWindowLong(IntPtr hwnd, int index);
         public static void RemoveTaskWindow(this Window wnd)
         {
-            var _hwnd = new WindowInteropHelper(wnd).Handle;
+            var hwnd = new WindowInteropHelper(wnd).Handle;
             // -20 is GWL_EXSTYLE; the existing extended style is read first so the OR below keeps
             // every other flag set.
-            var _exstyle = GetWindowLong(_hwnd, (-20));
+            var exStyle = GetWindowLong(hwnd, (-20));
             // 0x80 is WS_EX_TOOLWINDOW, which keeps the window off the taskbar. The handle is zero
             // until the window has been shown or its source created, so call this after that
             // point.
-            SetWindowLong(_hwnd, (-20), _exstyle | 0x00000080);
+            SetWindowLong(hwnd, (-20), exStyle | 0x00000080);
         }
         public static Thickness GetThicknessFromString(this string str)
         {
@@ -54,8 +54,8 @@ namespace Quavarel.VividPopup.Wpf.Core
         {
             // Every message gets a trailing space, so the joined text always ends with a space. No
             // messages gives an empty string.
-            var mess = messages.Aggregate(string.Empty, (current, message) => current + $"{message} ");
-            var log = $"▶{DateTime.Now:yyMMdd-HHmmss-ff}▶ {mess}";
+            var text = messages.Aggregate(string.Empty, (current, message) => current + $"{message} ");
+            var log = $"▶{DateTime.Now:yyMMdd-HHmmss-ff}▶ {text}";
             LoggerBuilder.AppendLine(log);
             Debug.WriteLine(log);
         }
@@ -70,31 +70,31 @@ namespace Quavarel.VividPopup.Wpf.Core
                 Log(e);
             }
         }
-        public static Storyboard RotatStoryboard(this FrameworkElement element, double durateSec, bool clockWise)
+        public static Storyboard RotateStoryboard(this FrameworkElement element, double durationSeconds, bool clockWise)
         {
             var sb = new Storyboard { RepeatBehavior = RepeatBehavior.Forever };
-            DoubleAnimationUsingKeyFrames storyboard = new DoubleAnimationUsingKeyFrames
+            var animation = new DoubleAnimationUsingKeyFrames
             {
                 KeyFrames =
                 {
                     new EasingDoubleKeyFrame {KeyTime = TimeSpan.FromSeconds(0), Value = 0},
-                    new EasingDoubleKeyFrame {KeyTime = TimeSpan.FromSeconds(durateSec), Value = clockWise ? 360 : -360}
+                    new EasingDoubleKeyFrame {KeyTime = TimeSpan.FromSeconds(durationSeconds), Value = clockWise ? 360 : -360}
                 }
             };
             element.RenderTransform=new RotateTransform();
             element.RenderTransformOrigin=new Point(0.5,0.5);
             // Setting a fresh RotateTransform above is what lets this path resolve; it replaces
             // any transform the element already had.
-            Storyboard.SetTargetProperty(storyboard, new PropertyPath("(0).(1)", new object[]{UIElement.RenderTransformProperty,RotateTransform.AngleProperty}));
-            Storyboard.SetTarget(storyboard, element);
-            sb.Children.Add(storyboard);
+            Storyboard.SetTargetProperty(animation, new PropertyPath("(0).(1)", UIElement.RenderTransformProperty,RotateTransform.AngleProperty));
+            Storyboard.SetTarget(animation, element);
+            sb.Children.Add(animation);
             return sb;
         }
         public static Storyboard SparkStoryboard(this FrameworkElement element, TimeSpan invisibleTime, TimeSpan sparkTime)
         {
             var sb = new Storyboard { RepeatBehavior = RepeatBehavior.Forever };
             var ts = TimeSpan.FromSeconds(0);
-            DoubleAnimationUsingKeyFrames storyboard = new DoubleAnimationUsingKeyFrames
+            var animation = new DoubleAnimationUsingKeyFrames
             {
                 KeyFrames =
                 {
@@ -104,9 +104,9 @@ namespace Quavarel.VividPopup.Wpf.Core
                     new EasingDoubleKeyFrame {KeyTime = AddTime(ref ts,invisibleTime), Value =0},
                 }
             };
-            Storyboard.SetTargetProperty(storyboard, new PropertyPath(UIElement.OpacityProperty));
-            Storyboard.SetTarget(storyboard, element);
-            sb.Children.Add(storyboard);
+            Storyboard.SetTargetProperty(animation, new PropertyPath(UIElement.OpacityProperty));
+            Storyboard.SetTarget(animation, element);
+            sb.Children.Add(animation);
             return sb;
         }
         static TimeSpan AddTime(ref TimeSpan org, TimeSpan add)

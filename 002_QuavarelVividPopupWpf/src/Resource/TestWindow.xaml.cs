@@ -19,34 +19,34 @@ namespace Quavarel.VividPopup.Wpf.Resource
             var thumb = (Thumb) sender;
             // New position is the current attached offset plus this drag step, so offsets must
             // start as numbers; XAML sets both to 0.
-            var t = Canvas.GetTop(thumb) + e.VerticalChange;
-            var l = Canvas.GetLeft(thumb) + e.HorizontalChange;
+            var top = Canvas.GetTop(thumb) + e.VerticalChange;
+            var left = Canvas.GetLeft(thumb) + e.HorizontalChange;
             // Clamp runs before SetTop/SetLeft so the handle never leaves the area, even for one
             // frame.
-            if (t <= 0)
+            if (top <= 0)
             {
-                t = 0;
+                top = 0;
             }
 
             // Bottom clamp against the grid g; g and thumb have no explicit Height in XAML, so
             // their laid-out sizes are used.
-            if (t >= g.ActualHeight - thumb.ActualHeight)
+            if (top >= g.ActualHeight - thumb.ActualHeight)
             {
-                t = g.ActualHeight - thumb.ActualHeight;
+                top = g.ActualHeight - thumb.ActualHeight;
             }
 
-            if (l <= 0)
+            if (left <= 0)
             {
-                l = 0;
+                left = 0;
             }
 
-            if (l >= g.ActualWidth - thumb.ActualWidth)
+            if (left >= g.ActualWidth - thumb.ActualWidth)
             {
-                l = g.ActualWidth - thumb.ActualWidth;
+                left = g.ActualWidth - thumb.ActualWidth;
             }
 
-            Canvas.SetTop(thumb, t);
-            Canvas.SetLeft(thumb, l);
+            Canvas.SetTop(thumb, top);
+            Canvas.SetLeft(thumb, left);
         }
     }
 
