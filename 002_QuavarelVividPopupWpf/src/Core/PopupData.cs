@@ -70,11 +70,11 @@ namespace Quavarel.VividPopup.Wpf.Core
                 // name, e.g. "abc123-0" + "48213" + "x.jpg". A null filename gives a name starting
                 // with the digits.
                 var info = new ImageInfo { ThumbUrl = thumb, OriginUrl = org, DownloadFileName = filename ?? string.Empty };
-                Random seed = new Random();
+                Random random = new Random();
                 // A fresh Random is created per call, so names built in quick succession can share
                 // a seed and get the same number; the number only makes a clash less likely, it
                 // does not rule it out.
-                info.DownloadFileName += $"{seed.Next(10000, 99999)}";
+                info.DownloadFileName += $"{random.Next(10000, 99999)}";
                 try
                 {
                     // Path.GetFileName throws on characters that are invalid in a path, which some
@@ -121,11 +121,11 @@ namespace Quavarel.VividPopup.Wpf.Core
             // ThumbnailPictureUrl adds no image.
             if (meta.PicUrls is { Count: > 1 })
             {
-                int seed = 0;
+                int index = 0;
                 foreach (var i in meta.PicUrls)
                 {
-                    Images.Add(i.ThumbnailPic, i.LargePic, $"{meta.User.Name}{meta.Id}-{seed}");
-                    seed++;
+                    Images.Add(i.ThumbnailPic, i.LargePic, $"{meta.User.Name}{meta.Id}-{index}");
+                    index++;
                 }
             }
             else if (!string.IsNullOrEmpty(meta.ThumbnailPictureUrl))
@@ -150,13 +150,13 @@ namespace Quavarel.VividPopup.Wpf.Core
             };
             if (meta.RetweetedStatus.PicUrls is { Count: > 1 })
             {
-                int seed = 0;
+                int index = 0;
                 foreach (var i in meta.RetweetedStatus.PicUrls)
                 {
                     // The file name prefix uses the outer post's user and id, not the retweeted
                     // post's, while the single-picture branch below uses the retweeted post's.
-                    QuoteData.Images.Add(i.ThumbnailPic, i.LargePic, $"{meta.User.Name}{meta.Id}-{seed}");
-                    seed++;
+                    QuoteData.Images.Add(i.ThumbnailPic, i.LargePic, $"{meta.User.Name}{meta.Id}-{index}");
+                    index++;
                 }
             }
             else if (!string.IsNullOrEmpty(meta.RetweetedStatus.ThumbnailPictureUrl))
@@ -325,12 +325,11 @@ namespace Quavarel.VividPopup.Wpf.Core
             UserHomeUrl = feed.Links.FirstOrDefault()?.Uri.OriginalString;
             // The favicon is guessed from the first feed link; the Replace removes the double
             // slash when that link ends in "/". With no links the result is just "/favicon.ico".
-            var iurl = $"{feed.Links.FirstOrDefault()?.Uri.OriginalString}/favicon.ico".Replace("//favicon", "/favicon");
+            var faviconUrl = $"{feed.Links.FirstOrDefault()?.Uri.OriginalString}/favicon.ico".Replace("//favicon", "/favicon");
             // The feed's own image wins; the favicon guess is only a fallback.
-            UserHeadImageUrl = (feed.ImageUrl?.OriginalString) ?? iurl;
-            string text = string.Empty;
+            UserHeadImageUrl = (feed.ImageUrl?.OriginalString) ?? faviconUrl;
             // Throws if the item has no Title.
-            text = text + item.Title.Text + Environment.NewLine;
+            string text = item.Title.Text + Environment.NewLine;
             // Only the first entry is checked for null; every link is listed in the text and the
             // first one becomes LinkUrl.
             if (item.Links.Count > 0 && item.Links[0] != null)
@@ -348,8 +347,8 @@ namespace Quavarel.VividPopup.Wpf.Core
                 // Picks absolute jpg/png URLs out of the summary HTML; stopping at quotes keeps a
                 // match inside one attribute value.
                 Regex reg = new Regex("(http|https)://[^'\"]+\\.(jpg|png)", RegexOptions.IgnoreCase);
-                var matchs = reg.Matches(item.Summary.Text);
-                foreach (Match match in matchs)
+                var matches = reg.Matches(item.Summary.Text);
+                foreach (Match match in matches)
                 {
                     if (!match.Success) continue;
                     // The same image often appears several times in a summary; duplicates by URL

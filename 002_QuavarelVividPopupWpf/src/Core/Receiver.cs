@@ -24,16 +24,13 @@ namespace Quavarel.VividPopup.Wpf.Core
                 switch (account.AccountKind)
                 {
                     case FeedAccount.AccountEnum.Weibo:
-                        var weiboSource = new WeiboSource(App) { AccessToken = account.WeiboAccessToken };
-                        CurrentSources.Add(weiboSource);
+                        CurrentSources.Add(new WeiboSource(App) { AccessToken = account.WeiboAccessToken });
                         break;
                     case FeedAccount.AccountEnum.Rss:
-                        var anotherRssDataSource = new RssSource(App) { RssUrl = account.RssUrl };
-                        CurrentSources.Add(anotherRssDataSource);
+                        CurrentSources.Add(new RssSource(App) { RssUrl = account.RssUrl });
                         break;
                     case FeedAccount.AccountEnum.Bilibili:
-                        var bilibiliSource = new BilibiliSource(App) { BCookie = account.BilibiliCookie };
-                        CurrentSources.Add(bilibiliSource);
+                        CurrentSources.Add(new BilibiliSource(App) { BCookie = account.BilibiliCookie });
                         break;
                     default:
                         // An unknown account kind stops construction of the receiver.

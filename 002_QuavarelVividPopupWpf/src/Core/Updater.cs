@@ -29,12 +29,12 @@ namespace Quavarel.VividPopup.Wpf.Core
         /// </summary>
         public async void CheckUpdateAsync()
         {
-            var htpp = new HttpClient();
+            var client = new HttpClient();
             try
             {
                 // update.json must carry NetVersion, RealeseDate, RealeseNotes and UpdateUrl; a
                 // missing or malformed NetVersion makes Version.Parse throw into the catch below.
-                var upjson = await htpp.GetStringAsync(new Uri(AppRes.AppSaeUrl + "update.json", UriKind.Absolute));
+                var upjson = await client.GetStringAsync(new Uri(AppRes.AppSaeUrl + "update.json", UriKind.Absolute));
                 dynamic upobject = JsonConvert.DeserializeObject(upjson);
                 if (Version.Parse($"{upobject.NetVersion}") > AppRes.AppVersion)
                     App.PopupDataList.Add(new PopupData(

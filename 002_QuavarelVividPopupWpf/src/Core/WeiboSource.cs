@@ -78,8 +78,7 @@ namespace Quavarel.VividPopup.Wpf.Core
                         // order correctly.
                         foreach (var status in statuses.Statuses.Where(s => s.User!=null).OrderByDescending(s => ulong.Parse(s.Id)).Take(Debugger.IsAttached ? 20 : 2).OrderBy(s => ulong.Parse(s.Id)))
                         {
-                              PopupData data = new PopupData(status,this);
-                            App.PopupDataList.InsertByDate(data);
+                            App.PopupDataList.InsertByDate(new PopupData(status, this));
                             _latestId = ulong.Parse(status.Id);
                         }
                     }
@@ -90,8 +89,7 @@ namespace Quavarel.VividPopup.Wpf.Core
                         // newest since the last tick is not shown.
                         foreach (var status in statuses.Statuses.Where(s=>s.User!=null).Where(s=> ulong.Parse(s.Id)> _latestId).OrderBy(s => ulong.Parse(s.Id)))
                         {
-                            PopupData data = new PopupData(status, this);
-                                App.PopupDataList.InsertByDate(data);
+                            App.PopupDataList.InsertByDate(new PopupData(status, this));
                                 _latestId = ulong.Parse(status.Id);
                             }
                         }
@@ -208,12 +206,11 @@ namespace Quavarel.VividPopup.Wpf.Core
         /// </summary>
         public override FeedAccount GetAccountSetting()
         {
-            var ac = new FeedAccount
+            return new FeedAccount
             {
                 AccountKind = FeedAccount.AccountEnum.Weibo,
                 WeiboAccessToken = AccessToken
             };
-            return ac;
         }
     }
 }

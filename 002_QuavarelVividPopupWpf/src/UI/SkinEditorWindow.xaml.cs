@@ -160,12 +160,10 @@ namespace Quavarel.VividPopup.Wpf.UI
 
             ImageFile = new FileInfo(file.FileName);
             EditBitmapImage = new BitmapImage(new Uri(file.FileName, UriKind.Absolute));
-            var imageWidth = EditBitmapImage.PixelWidth;
-            var imageHeight = EditBitmapImage.PixelHeight;
             SkinBackgroundImage.Source = EditBitmapImage;
             // The image is shown at its pixel size so the preview is not scaled.
-            SkinBackgroundImage.Width = imageWidth;
-            SkinBackgroundImage.Height = imageHeight;
+            SkinBackgroundImage.Width = EditBitmapImage.PixelWidth;
+            SkinBackgroundImage.Height = EditBitmapImage.PixelHeight;
         }
     }
 }
